@@ -190,6 +190,7 @@ namespace taflGui
             {
                 for (int x = 0; x < bsize; x++)
                 {
+                    dragPiece[x, y] = null;
                     if (pclist[x, y] != pcEnum.empty)
                     {
                         Ellipse piece = new Ellipse();
@@ -386,7 +387,9 @@ namespace taflGui
             { 
                 if (engineData.Count > 0)
                 {
-                    foreach (string line in engineData)
+                    List<string> lines = engineData.ToList();
+                    engineData.Clear();
+                    foreach (string line in lines)
                     {
                         string[] cmd = line.Split(' ');
                         if (cmd[0] == "pos") cmdPos(cmd[1]);
@@ -439,7 +442,6 @@ namespace taflGui
                         }
                         else txtConsole.Text = txtConsole.Text + line + "\n";
                     }
-                    engineData.Clear();
                 }
             }
         }
@@ -744,8 +746,8 @@ namespace taflGui
                 Canvas.SetLeft(dragPiece[dragX, dragY], p.X - dragMouseOffset.X);
                 Canvas.SetTop(dragPiece[dragX, dragY], p.Y - dragMouseOffset.Y);
                 Panel.SetZIndex(dragPiece[dragX, dragY], 101);
-                dragHooverX = (int)(Math.Floor((p.X) / fieldSize));
-                dragHooverY = (int)(Math.Floor((p.Y) / fieldSize));
+                dragHooverX = (int)(Math.Floor((p.X - dragMouseOffset.X) / fieldSize + 0.5));
+                dragHooverY = (int)(Math.Floor((p.Y - dragMouseOffset.Y) / fieldSize + 0.5));
                 Canvas.SetLeft(hoover, dragHooverX * fieldSize);
                 Canvas.SetTop(hoover, dragHooverY * fieldSize);
                 Panel.SetZIndex(hoover, 100);
