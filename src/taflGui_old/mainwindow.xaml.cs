@@ -308,7 +308,7 @@ namespace taflGui
             }
             if (gamecolor == pcEnum.att) sb.Append("A");
             if (gamecolor == pcEnum.def) sb.Append("D");
-            this.tb1.Text = "pos " + sb.ToString();
+            this.txtPosition.Text = "pos " + sb.ToString();
             if (send == true) sendToEngine("pos " + sb.ToString());
             Clipboard.SetText(sb.ToString());
         }
