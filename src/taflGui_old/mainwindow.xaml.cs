@@ -279,7 +279,7 @@ namespace taflGui
                                 if (moves[i].Split('-')[0] == from)
                                 {
                                     string to = moves[i].Split('-')[1];
-                                    moveto[(int)(to[0] - 'a'), bsize - int.Parse(to.Substring(1))] = true;
+                                    moveto[to[0] - 'a', bsize - int.Parse(to.Substring(1))] = true;
                                 }
                             }
                         }
